@@ -24,10 +24,7 @@ namespace basis.prerequest
         public string applicantType { get; set; }
         public string phoneNumber { get; set; }
         public string order { get; set; }
-        /// <summary>
-        /// A null totalPrice in the JSON cannot bind to int and makes deserialization throw.
-        /// </summary>
-        public int totalPrice { get; set; }
+        public int? totalPrice { get; set; }
         public string organizationShortName { get; set; }
         public string managerComment { get; set; }
     }

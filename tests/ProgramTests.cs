@@ -54,6 +54,18 @@ namespace basis.prerequest.tests
         }
 
         [Fact]
+        public void Program001WithNoStoredIdMailsEveryPage()
+        {
+            string folder = Settings001("demo");
+
+            Run("001_basisprerequest", folder);
+
+            string mail = Assert.Single(Mails());
+            Assert.Equal(new[] { "105", "104", "103", "102", "101" }, Regex.Matches(mail, "<tr><td>(\\d+)</td>").Select(m => m.Groups[1].Value));
+            Assert.Equal("105", File.ReadAllText(Path.Combine(folder, "biaId.txt")));
+        }
+
+        [Fact]
         public void Program001WithAWrongPasswordMailsNothingAndKeepsNoId()
         {
             string folder = Settings001("wrong");

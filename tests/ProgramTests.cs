@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using MimeKit;
@@ -41,9 +42,12 @@ namespace basis.prerequest.tests
         [Fact]
         public void Program001MailsTheNewerApplicationsAsHtmlTableOnce()
         {
-            string folder = Settings001("demo");
+            string folder = Settings001("demo", ClosedPort());
             File.WriteAllText(Path.Combine(folder, "biaId.txt"), "102");
 
+            // The mail server can't be reached: the applications are left for the next run.
+            Run("001_basisprerequest", folder);
+            Settings001("demo", smtp.Configuration.Port, folder);
             Run("001_basisprerequest", folder);
             Run("001_basisprerequest", folder);
 
@@ -56,7 +60,7 @@ namespace basis.prerequest.tests
         [Fact]
         public void Program001WithNoStoredIdMailsEveryPage()
         {
-            string folder = Settings001("demo");
+            string folder = Settings001("demo", smtp.Configuration.Port);
 
             Run("001_basisprerequest", folder);
 
@@ -68,7 +72,7 @@ namespace basis.prerequest.tests
         [Fact]
         public void Program001WithAWrongPasswordMailsNothingAndKeepsNoId()
         {
-            string folder = Settings001("wrong");
+            string folder = Settings001("wrong", smtp.Configuration.Port);
 
             Run("001_basisprerequest", folder);
 
@@ -108,15 +112,27 @@ namespace basis.prerequest.tests
             Assert.Empty(Mails());
         }
 
-        string Settings001(string password)
+        string Settings001(string password, int port, string folder = null)
         {
-            string folder = Directory.CreateTempSubdirectory().FullName;
+            folder ??= Directory.CreateTempSubdirectory().FullName;
             File.WriteAllText(Path.Combine(folder, "appsettings.json"),
                 "{\"Login\": \"demo\", \"Password\": \"" + password + "\", \"Pagesize\": 2}");
             File.WriteAllText(Path.Combine(folder, "appsettings.smtp.json"),
-                "{\"Host\": \"127.0.0.1\", \"Port\": " + smtp.Configuration.Port + ", \"Ssl\": false, \"Login\": \"\", \"Password\": \"\", "
+                "{\"Host\": \"127.0.0.1\", \"Port\": " + port + ", \"Ssl\": false, \"Login\": \"\", \"Password\": \"\", "
                 + "\"From\": \"robot@example.com\", \"To\": \"manager@example.com\", \"Subject\": \"Новые предзаявки\"}");
             return folder;
+        }
+
+        /// <summary>
+        /// A port of this machine that nothing listens on.
+        /// </summary>
+        static int ClosedPort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         static string OutputOf(string project)

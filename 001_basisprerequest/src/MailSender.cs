@@ -31,14 +31,14 @@ namespace basis.prerequest
                 message += "</table>";
 
                 // Настройки SMTP
-                SmtpClient Smtp = new SmtpClient(settings.Host, settings.Port)
+                using SmtpClient Smtp = new SmtpClient(settings.Host, settings.Port)
                 {
                     Credentials = new NetworkCredential(userName: settings.Login, password: settings.Password),
                     EnableSsl = settings.Ssl
                 };
 
                 //Формирование письма
-                MailMessage Message = new MailMessage()
+                using MailMessage Message = new MailMessage()
                 {
                     IsBodyHtml = true,
                     From = new MailAddress(settings.From),
@@ -46,7 +46,7 @@ namespace basis.prerequest
                     Subject = settings.Subject,
                     Body = message
                 };
-                // Any SMTP failure propagates to Main after biaId.txt has already been updated.
+                // Any SMTP failure propagates to Main before biaId.txt is updated.
                 await Smtp.SendMailAsync(Message);
             }
         }

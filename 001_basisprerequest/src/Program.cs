@@ -74,13 +74,13 @@ namespace basis.prerequest
                 // the next run.
                 if (notProceedItems.Count > 0)
                 {
-                    // Written before sending mail, so a mail failure does not cause the same
-                    // applications to be reported again.
+                    // Written after sending mail, so a mail failure leaves the same
+                    // applications to be reported by the next run.
+                    await MailSender.SendAlert(msettings, notProceedItems);
                     using (StreamWriter writer = new StreamWriter("biaId.txt", false))
                     {
                         await writer.WriteAsync(notProceedItems.ElementAt(0).id.ToString());
                     }
-                    await MailSender.SendAlert(msettings, notProceedItems);
                 }
             }
             return;

@@ -88,8 +88,11 @@ namespace basis.prerequest.tests
             string idFile = Path.Combine(folder, "\\id");
             File.WriteAllText(idFile, "102");
 
-            Run("002_basisprerequest", folder, "mail__Port", smtp.Configuration.Port.ToString());
-            Run("002_basisprerequest", folder, "mail__Port", smtp.Configuration.Port.ToString());
+            // The mail server can't be reached: the applications are left for the next run. Pages
+            // of two: the applications after the first page are mailed too.
+            Run("002_basisprerequest", folder, "mail__Port", ClosedPort().ToString(), "api__Pagesize", "2");
+            Run("002_basisprerequest", folder, "mail__Port", smtp.Configuration.Port.ToString(), "api__Pagesize", "2");
+            Run("002_basisprerequest", folder, "mail__Port", smtp.Configuration.Port.ToString(), "api__Pagesize", "2");
 
             string mail = Assert.Single(Mails());
             Assert.Equal(new[]

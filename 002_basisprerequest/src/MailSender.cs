@@ -10,18 +10,18 @@ namespace basis.prerequest
     public class MailSender
     {
         /// <summary>
-        /// Send failures are only logged, never rethrown, so the caller cannot tell success from
-        /// failure.
+        /// Send failures are logged and reported as false, so the caller keeps the items for the
+        /// next run.
         /// </summary>
-        public static async Task SendAlert(MailSettings settings, List<BiaPreapplicationItem> items)
+        public static async Task<bool> SendAlert(MailSettings settings, List<BiaPreapplicationItem> items)
         {
-            MailMessage message = new MailMessage(settings.From, settings.To);
+            using MailMessage message = new MailMessage(settings.From, settings.To);
             message.SubjectEncoding = Encoding.UTF8;
             message.Subject = settings.Subject;
             message.IsBodyHtml = false;
             message.BodyEncoding = Encoding.UTF8;
             message.Body = CreateBodyFromList(items);
-            SmtpClient client = new SmtpClient(settings.Host, settings.Port);
+            using SmtpClient client = new SmtpClient(settings.Host, settings.Port);
             // Without a configured login the SMTP client uses the process's default credentials.
             if(String.IsNullOrEmpty(settings.Login))
             {
@@ -36,10 +36,12 @@ namespace basis.prerequest
             try
             {
                 await client.SendMailAsync(message);
+                return true;
             }
             catch(Exception ex)
             {
                 Console.WriteLine("FAILED: {0}", ex.Message);
+                return false;
             }
         }
 

@@ -12,8 +12,7 @@ namespace basis.prerequest
     class Program
     {
         /// <summary>
-        /// Processes only the first page of results, so at most Pagesize items are mailed per run;
-        /// anything beyond that since the last run is never seen.
+        /// Reads pages from the first until the stored id turns up or the pages run out.
         /// </summary>
         static async Task Main(string[] args)
         {
@@ -42,11 +41,14 @@ namespace basis.prerequest
             BiaAuthResult biaAuth = await BasisInternalApi.DoAuth(apiSettings);
             if(biaAuth.Valid)
             {
-                BiaPreapplicationResult biaPreapplication =
-                    await BasisInternalApi.DoPreApplication(
-                        biaAuth.AuthResponse.access_token, apiSettings.Pagesize, 1);
-                if(biaPreapplication.Valid)
+                BiaPreapplicationResult biaPreapplication;
+                int page = 0;
+                bool found = false;
+                do
                 {
+                    biaPreapplication =
+                        await BasisInternalApi.DoPreApplication(
+                            biaAuth.AuthResponse.access_token, apiSettings.Pagesize, ++page);
                     List<BiaPreapplicationItem> preapplication_items = 
                             biaPreapplication.PreapplicationResponse?.preapplicationList;
                     if(preapplication_items != null)
@@ -58,6 +60,7 @@ namespace basis.prerequest
                             // 123, 120, 118 mails 125 and 123.
                             if(item.id <= current_id)
                             {
+                                found = true;
                                 break;
                             }
                             // The first new item has the highest id, so it alone sets max_id. Ids
@@ -70,11 +73,13 @@ namespace basis.prerequest
                             alert_items.Add(item);
                         }
                     }
-                    // The id is written only after the send call returns, but SendAlert swallows
-                    // mail errors, so a failed send still advances the stored id.
-                    if(has_items)
+                } while(biaPreapplication.Valid && !found && page < biaPreapplication.PreapplicationResponse?.totalPages);
+                if(biaPreapplication.Valid)
+                {
+                    // The id is written only after the mail has gone, so a failed send leaves the
+                    // items for the next run.
+                    if(has_items && await MailSender.SendAlert(mailSettings, alert_items))
                     {
-                        await MailSender.SendAlert(mailSettings, alert_items);
                         WriteId(current_dir, max_id);
                     }
                   
@@ -107,7 +112,7 @@ namespace basis.prerequest
         }
 
         /// <summary>
-        /// Write failures are ignored; the next run then re-mails the same items.
+        /// Write failures are reported; the next run then re-mails the same items.
         /// </summary>
         private static void WriteId(string folder, int id)
         {
@@ -115,8 +120,10 @@ namespace basis.prerequest
             {
                 File.WriteAllText(String.Format("{0}\\id", folder), id.ToString());
             }
-            catch
-            {}
+            catch(Exception ex)
+            {
+                Console.WriteLine("FAILED: {0}", ex.Message);
+            }
         }
     }
 }

@@ -5,7 +5,7 @@ namespace basis.prerequest
         public string Login {get; set;}
         public string Password {get; set;}
         /// <summary>
-        /// Used as the page size in the request path; also caps how many items one run can mail.
+        /// Used as the page size in the request path.
         /// </summary>
         public int Pagesize {get; set;} = 10;
     }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace basis.prerequest
 {
     /// <summary>
-    /// Page fields are deserialized but not read; only the list is used.
+    /// One page of the result; totalPages bounds the paging loop in Main, currentPage is not read.
     /// </summary>
     public class BiaPreapplicationResponse 
     {

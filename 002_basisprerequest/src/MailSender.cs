@@ -51,12 +51,12 @@ namespace basis.prerequest
             
             foreach(BiaPreapplicationItem item in items)
             {
-                string tokenData = String.Format("{0} {1}", item.surname, item.name);
+                string fullName = String.Format("{0} {1}", item.surname, item.name);
 
                 // Middle name is appended only when present, avoiding a trailing space.
                 if(!String.IsNullOrEmpty(item.middleName))
                 {
-                     tokenData += String.Format(" {0}", item.middleName);
+                     fullName += String.Format(" {0}", item.middleName);
                 }
 
                 // Fields are separated by two spaces, one line per item with CRLF endings; the
@@ -64,7 +64,7 @@ namespace basis.prerequest
                 message += String.Format("{0}  {1}  {2}  {3}  {4}\r\n",
                         item.id,
                         item.creationDate.ToString("dd.MM.yyyy HH:mm"),
-                        tokenData,
+                        fullName,
                         item.phoneNumber,
                         item.applicantType
                     );

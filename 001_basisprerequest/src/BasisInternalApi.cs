@@ -47,7 +47,7 @@ namespace basis.prerequest
                 {
                     Result.ResultCode = response.StatusCode.ToString();
                 }
-            };
+            }
             return Result;
         }
 
@@ -97,7 +97,6 @@ namespace basis.prerequest
                     Result.ResultCode = response.StatusCode.ToString();
                 }
             }
-            ;
             return Result;
         }
     }
